@@ -1,0 +1,25 @@
+using System.ServiceModel;
+
+namespace KactusDiscovery
+{
+    /// <summary>
+    /// Canal net.tcp hacia el servicio T del servidor de aplicaciones:
+    /// net.tcp://{valueA}:{valueB}/{nombre del contrato sin la I inicial}
+    /// </summary>
+    public class ServiceWrapper<T>
+    {
+        private readonly ChannelFactory<T> factory;
+
+        public ServiceWrapper(string valueA, string valueB)
+        {
+            string servicio = typeof(T).Name.Substring(1);
+            factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
+                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + servicio));
+        }
+
+        public T Channel
+        {
+            get { return factory.CreateChannel(); }
+        }
+    }
+}
