@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
 using Xunit;
 
 namespace KGnPafexBD.Tests
@@ -30,6 +32,19 @@ namespace KGnPafexBD.Tests
             string error;
             Assert.Equal(0, kactus.ProgramLogin(new object[] { usuario, "clave" }, out datos, out error));
             return (object[])datos;
+        }
+
+        // El canal vence en 1 s mientras el servidor, que escribe cada llamada en Console.Out, espera 3 s a que se libere.
+        private void ConServidorDemorado(Action llamada)
+        {
+            object canal = typeof(KGnPafex).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(kactus);
+            ((IContextChannel)canal).OperationTimeout = TimeSpan.FromSeconds(1);
+            ManualResetEvent tomado = new ManualResetEvent(false);
+            Thread demora = new Thread(() => { lock (Console.Out) { tomado.Set(); Thread.Sleep(3000); } });
+            demora.Start();
+            tomado.WaitOne();
+            llamada();
+            demora.Join();
         }
 
         [Fact]
@@ -91,6 +106,9 @@ namespace KGnPafexBD.Tests
 
             Assert.Equal(1, kactus.EjecutarSQL(new object[] { "" }, out datos, out error));
             Assert.Contains("vacía", error);
+
+            // Si el plazo vence con la sentencia ya enviada, no se ejecuta otra vez.
+            ConServidorDemorado(() => Assert.Throws<COMException>(() => kactus.EjecutarSQL(new object[] { "UPDATE t" }, out datos, out error)));
         }
 
         [Fact]
@@ -106,6 +124,10 @@ namespace KGnPafexBD.Tests
             Assert.Equal(3, registros);
             Assert.Equal("", parametros);
             Assert.Contains("dspPrueba", (string)kactus.AS_GetProviderNames());
+
+            // Si el plazo vence con el delta ya enviado, no se aplica otra vez.
+            Login("juan");
+            ConServidorDemorado(() => Assert.Throws<COMException>(() => kactus.AS_ApplyUpdates("dspPrueba", new byte[] { 4 }, 0, out errores, ref owner)));
         }
 
         [Fact]

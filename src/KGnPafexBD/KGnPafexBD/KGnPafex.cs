@@ -23,6 +23,7 @@ namespace KGnPafexBD
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
+            DateTime lp_inicio = DateTime.Now;
             try
             {
                 object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -40,9 +41,13 @@ namespace KGnPafexBD
                 if (result == null) return DBNull.Value;
                 return result;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
+                // Vencido el plazo del canal, el servidor pudo aplicar ya el delta: no se envía otra vez.
+                // Antes del plazo es la sesión cerrada por el servidor (así la informa Mono): se reintenta.
+                bool lp_vencido = DateTime.Now - lp_inicio >= ((System.ServiceModel.IContextChannel)com).OperationTimeout;
                 InicializaServer();
+                if (lp_vencido) throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
                 object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (result == null) return DBNull.Value;
                 return result;
@@ -453,6 +458,7 @@ namespace KGnPafexBD
             /*O*/ out string pStError
             )
         {
+            DateTime lp_inicio = DateTime.Now;
             try
             {
                 object[] lp_pDataIN = (object[])pDataIN;
@@ -480,9 +486,13 @@ namespace KGnPafexBD
                 pStError = lp_pStError;
                 return result;
             }
-            catch (TimeoutException)
+            catch (TimeoutException time)
             {
+                // Vencido el plazo del canal, el servidor pudo ejecutar ya la sentencia: no se envía otra vez.
+                // Antes del plazo es la sesión cerrada por el servidor (así la informa Mono): se reintenta.
+                bool lp_vencido = DateTime.Now - lp_inicio >= ((System.ServiceModel.IContextChannel)com).OperationTimeout;
                 InicializaServer();
+                if (lp_vencido) throw new System.Runtime.InteropServices.COMException(time.GetType().FullName + "  " + Message);
 
                 object[] lp_pDataIN = (object[])pDataIN;
                 object[] lp_pDataOut;
