@@ -7,7 +7,7 @@ namespace KGnPafexBD
     [ComVisible(true)]
     public interface IKGnPafex
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string server, string port);
 
         int ProgramLogin(
             /*I*/  object p_data_in,

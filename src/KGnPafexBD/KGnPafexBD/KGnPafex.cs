@@ -515,18 +515,18 @@ namespace KGnPafexBD
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_server, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
 
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string server, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_server = server;
+            g_port = port;
             
-             com = new ServiceWrapper<IKGnPafexWCF>(valueA, valueB).Channel;
+             com = new ServiceWrapper<IKGnPafexWCF>(server, port).Channel;
         }
 
         private void OnChannelFaulted(object sender, System.EventArgs e)
@@ -537,8 +537,8 @@ namespace KGnPafexBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_server;
+        private string g_port;
 
         #region IDisposable Members
 
