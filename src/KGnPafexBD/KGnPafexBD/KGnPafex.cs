@@ -402,8 +402,7 @@ namespace KGnPafexBD
             try
             {
                 object[] lp_pDataIN = (object[])pDataIN;
-                int retorno = com.GenerarRMT(lp_pDataIN);
-                return retorno;
+                return com.GenerarRMT(lp_pDataIN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -463,10 +462,8 @@ namespace KGnPafexBD
             {
                 object[] lp_pDataIN = (object[])pDataIN;
                 object[] lp_pDataOut;
-                string lp_pStError;
-                int result = com.EjecutarSQL(lp_pDataIN, out lp_pDataOut, out lp_pStError);
+                int result = com.EjecutarSQL(lp_pDataIN, out lp_pDataOut, out pStError);
                 pDataOUT = lp_pDataOut;
-                pStError = lp_pStError;
                 return result;
             }
             catch (System.ServiceModel.FaultException fe)
@@ -479,11 +476,9 @@ namespace KGnPafexBD
 
                 object[] lp_pDataIN = (object[])pDataIN;
                 object[] lp_pDataOut;
-                string lp_pStError;
                 
-                int result = com.EjecutarSQL(lp_pDataIN, out lp_pDataOut, out lp_pStError);
+                int result = com.EjecutarSQL(lp_pDataIN, out lp_pDataOut, out pStError);
                 pDataOUT = lp_pDataOut;
-                pStError = lp_pStError;
                 return result;
             }
             catch (TimeoutException time)
@@ -496,11 +491,9 @@ namespace KGnPafexBD
 
                 object[] lp_pDataIN = (object[])pDataIN;
                 object[] lp_pDataOut;
-                string lp_pStError;
                 
-                int result = com.EjecutarSQL(lp_pDataIN, out lp_pDataOut, out lp_pStError);
+                int result = com.EjecutarSQL(lp_pDataIN, out lp_pDataOut, out pStError);
                 pDataOUT = lp_pDataOut;
-                pStError = lp_pStError;
                 return result;
             }
             catch (Exception ex)
